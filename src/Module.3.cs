@@ -1,0 +1,204 @@
+internal unsafe partial class Module
+{
+    /// <summary>
+    /// The allocator keeps no state, so these wrappers only return their argument.
+    /// </summary>
+    public static std.j* InitStorageValue(std.j* self, std.g* _Al)
+    {
+        return self;
+    }
+
+    public static std.g* StorageAllocator(std.g* self)
+    {
+        return self;
+    }
+
+    public static std.d.iterator* InitStorageIterator(std.d.iterator* self, DataStorage* _Ptr)
+    {
+        *(int*)self = (int)_Ptr;
+        return self;
+    }
+
+    public static DataStorage* StorageIteratorPointer(std.d.iterator* self)
+    {
+        return *(DataStorage**)self;
+    }
+
+    public static bool StorageEqual(std.d.const_iterator* self, std.d.const_iterator* _Right)
+    {
+        return *(int*)self == *(int*)_Right;
+    }
+
+    public static uint StringLength(std.b* self)
+    {
+        // Length in bytes, excluding the terminator.
+        return *(uint*)((nint)self + 20);
+    }
+
+    public static sbyte* StringBuffer(std.b* self)
+    {
+        return (16 <= *(uint*)((nint)self + 24) ? (sbyte*)*(int*)((nint)self + 4) : (sbyte*)((nint)self + 4));
+    }
+
+    public static void DeallocateChars(std.f* self, sbyte* _Ptr, uint size)
+    {
+        delete((void*)_Ptr);
+    }
+
+    public static uint StorageMaxSize(std.d* self)
+    {
+        // Matches the allocation limit in StorageBuy so that element count times 8 cannot exceed
+        // 32 bits.
+        return 536870911;
+    }
+
+    public static std.g* StorageAllocator(std.g* self, std.g* other)
+    {
+        return (std.g*)self;
+    }
+
+    public static void DeallocateStorage(std.g* self, DataStorage* _Ptr, uint size)
+    {
+        delete((void*)_Ptr);
+    }
+
+    public static DataStorage* AllocateStorage(std.g* self, uint _Count)
+    {
+        // Count is shifted left by 3, i.e. times 8 bytes per element.
+        return (DataStorage*)@new(_Count << 3);
+    }
+
+    public static std.d.const_iterator* InitStorageConstIterator(std.d.const_iterator* self, DataStorage* _Ptr)
+    {
+        *(int*)self = (int)_Ptr;
+        return (std.d.const_iterator*)self;
+    }
+
+    public static DataStorage* StorageConstIteratorPointer(std.d.const_iterator* self)
+    {
+        return *(DataStorage**)self;
+    }
+
+    /// <summary>
+    /// Starts from the empty inline state, then copies strlen(_Ptr) bytes; the source must be
+    /// zero-terminated and not null.
+    /// </summary>
+    public static std.b* ConstructString(std.b* self, sbyte* _Ptr)
+    {
+        *(int*)((nint)self + 24) = 15;
+        *(int*)((nint)self + 20) = 0;
+        *(sbyte*)((nint)self + 4) = 0;
+        uint _Size = strlen(_Ptr);
+        cx(self, _Ptr, _Size);
+        return self;
+    }
+
+    public static uint StringMaxSize(std.b* self)
+    {
+        // One below uint.MaxValue, leaving room for the terminating zero.
+        return 4294967294u;
+    }
+
+    public static uint StorageAllocatorMaxSize(std.g* self)
+    {
+        return 536870911;
+    }
+
+    public static std.d.iterator* AdvanceStorageIterator(std.d.iterator* self, int _Off)
+    {
+        *(int*)self = *(int*)self + (_Off << 3);
+        return self;
+    }
+
+    public static int StorageDistance(std.d.const_iterator* self, std.d.const_iterator* _Right)
+    {
+        // Signed byte difference shifted right by 3 gives elements; a negative result means self
+        // is before _Right.
+        return *(int*)self - *(int*)_Right >> 3;
+    }
+
+    public static std.b* cx(std.b* self, sbyte* _Ptr)
+    {
+        uint length = strlen(_Ptr);
+        return cx(self, _Ptr, length);
+    }
+
+    public static std.f* CharAllocator(std.f* self)
+    {
+        return self;
+    }
+
+    public static sbyte* AllocateChars(std.f* self, uint _Count)
+    {
+        return (sbyte*)@new(_Count);
+    }
+
+    public static uint CharAllocatorMaxSize(std.f* self)
+    {
+        return uint.MaxValue;
+    }
+
+    /// <summary>
+    /// Tells whether _Ptr lies within the current text, i.e. begin &lt;= _Ptr &lt; begin + length,
+    /// so a string assigned from its own characters can be handled; the end is exclusive.
+    /// </summary>
+    public static bool StringInside(std.b* self, sbyte* _Ptr)
+    {
+        sbyte* buffer;
+        int begin;
+        // The start address depends on the inline-or-heap rule: the inline buffer itself, or the
+        // pointer stored there.
+        if (16 > *(uint*)((nint)self + 24))
+        {
+            buffer = (sbyte*)((nint)self + 4);
+            begin = (int)buffer;
+        }
+        else
+        {
+            buffer = (sbyte*)((nint)self + 4);
+            begin = *(int*)buffer;
+        }
+
+        if ((uint)_Ptr >= (uint)begin)
+        {
+            int start;
+            if (16 <= *(uint*)((nint)self + 24))
+            {
+                start = *(int*)buffer;
+            }
+            else
+            {
+                start = (int)buffer;
+            }
+
+            if ((uint)(*(int*)((nint)self + 20) + start) > (uint)_Ptr)
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    public static DataStorage* CopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        return ev(_First, _Last, _Dest, category);
+    }
+
+    public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.g* _Al)
+    {
+    }
+
+    public static void FillStorage(DataStorage* _First, uint _Count, DataStorage* _Val, std.g* _Al)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        ew(_First, _Count, _Val, _Al, category);
+    }
+
+    public static DataStorage* StorageCopyRange(std.d* self, DataStorage* _First, DataStorage* _Last, DataStorage* _Ptr)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        return fb(_First, _Last, _Ptr, (std.g*)self, category);
+    }
+}

@@ -1,0 +1,75 @@
+internal unsafe partial class Module
+{
+    public static int FormatDistance(std.aa.const_iterator* self, std.aa.const_iterator* _Right)
+    {
+        // Byte difference divided by 20 gives the element count.
+        return (*(int*)self - *(int*)_Right) / 20;
+    }
+
+    public static void FillFormats(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.ab* _Al)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        hu(_First, _Count, _Val, _Al, category);
+    }
+
+    /// <summary>
+    /// FORMATETC elements are copied as plain bytes, so destroying a range does nothing.
+    /// </summary>
+    public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.ab* _Al)
+    {
+    }
+
+    public static tagFORMATETC* FormatCopyRange(std.aa* self, tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Ptr)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        return hz(_First, _Last, _Ptr, (std.ab*)self, category);
+    }
+
+    public static tagFORMATETC* CopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        return hw(_First, _Last, _Dest, category);
+    }
+
+    public static tagFORMATETC* AllocateFormatBlock(uint _Count, tagFORMATETC* hint)
+    {
+        return (tagFORMATETC*)@new(_Count * 20);
+    }
+
+    public static std._Nonscalar_ptr_iterator_tag FormatIteratorCategory(tagFORMATETC** first, tagFORMATETC** second)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        return category;
+    }
+
+    public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.ab* _Al, std._Nonscalar_ptr_iterator_tag category)
+    {
+    }
+
+    public static tagFORMATETC* UninitializedCopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.ab* _Al)
+    {
+        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
+        return hz(_First, _Last, _Dest, _Al, category);
+    }
+
+    public static void DestroyFormatElement(std.ab* self, tagFORMATETC* _Ptr)
+    {
+    }
+
+    public static void DestroyFormatItem(tagFORMATETC* _Ptr)
+    {
+    }
+
+    public static int IsEqualGUID(_GUID* rguid1, _GUID* rguid2)
+    {
+        // A byte compare of all 16 bytes; it returns 1 on equal and 0 otherwise, following the
+        // BOOL convention.
+        return memcmp((void*)rguid1, (void*)rguid2, 16) == 0 ? 1 : 0;
+    }
+
+    public static void* InterlockedExchangePointer(void** pp, void* pNew)
+    {
+        // Casting through int makes this exchange valid only where pointers are 32 bits.
+        return (void*)InterlockedExchange((int*)pp, (int)pNew);
+    }
+}
