@@ -4,14 +4,17 @@ internal unsafe partial class Module
     /// These declarations bind to native entry points; PreserveSig keeps each native return value
     /// as the method result, so callers must check returned codes themselves.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("msvcrt.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern int memcmp(void* left, void* right, uint count);
 
+    [System.Runtime.InteropServices.DllImport("msvcrt.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern uint strlen(sbyte* text);
 
+    [System.Runtime.InteropServices.DllImport("msvcrt.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern void* memmove(void* destination, void* source, uint count);
@@ -20,10 +23,12 @@ internal unsafe partial class Module
     /// Allocation call used by every container and COM object here; blocks from it are released
     /// only through delete.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("msvcrt.dll", EntryPoint = "??2@YAPAXI@Z")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern void* @new(uint size);
 
+    [System.Runtime.InteropServices.DllImport("msvcrt.dll", EntryPoint = "??3@YAPAXPAX@Z")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern void delete(void* pointer);
@@ -31,6 +36,7 @@ internal unsafe partial class Module
     /// <summary>
     /// Takes a zero-terminated UTF-16 format name.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern uint RegisterClipboardFormatW(ushort* format);
@@ -66,6 +72,7 @@ internal unsafe partial class Module
     /// <summary>
     /// Frees the resources held by the medium.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("ole32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern void ReleaseStgMedium(tagSTGMEDIUM* medium);
@@ -73,6 +80,7 @@ internal unsafe partial class Module
     /// <summary>
     /// Copies the medium into the destination.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("ole32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern int CopyStgMedium(tagSTGMEDIUM* source, tagSTGMEDIUM* destination);
@@ -103,6 +111,7 @@ internal unsafe partial class Module
     /// Atomically stores the value and returns the previous one; InterlockedExchangePointer relies
     /// on it with 32-bit pointers.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("kernel32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern int InterlockedExchange(int* target, int value);
@@ -131,6 +140,7 @@ internal unsafe partial class Module
     /// Standard COM activation; on success *result holds an interface pointer the caller must
     /// Release.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("ole32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern int CoCreateInstance(_GUID* classId, IUnknown* outer, uint context, _GUID* interfaceId, void** result);
@@ -139,10 +149,12 @@ internal unsafe partial class Module
     /// Runs the modal OLE drag loop; the data object and drop source must stay alive until it
     /// returns, and *effect receives the final drop effect.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("ole32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern int DoDragDrop(IDataObject* data, IDropSource* source, uint allowedEffects, uint* effect);
 
+    [System.Runtime.InteropServices.DllImport("ole32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern void OleUninitialize();
@@ -155,6 +167,7 @@ internal unsafe partial class Module
     /// OLE must be initialised on the calling thread before DoDragDrop, and each successful call is
     /// matched by OleUninitialize.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("ole32.dll")]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     public static extern int OleInitialize(void* reserved);

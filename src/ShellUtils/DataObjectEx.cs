@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
@@ -51,6 +52,80 @@ namespace ShellUtils
 		/// Stays null until set, so GetDataObject can return null.
 		/// </summary>
 		private unsafe CDataObject* _pDataObject = null;
+
+		/// <summary>
+		/// Raised when SetData has put a format's data in an HGLOBAL for the shell side.
+		/// </summary>
+		public event GlobalDataEventHandler GlobalDataSet;
+
+		/// <summary>
+		/// Constructor: makes the native IDataObject that the cached formats are kept on.
+		/// </summary>
+		public unsafe DataObjectEx()
+		{
+			_pDataObject = Module.DataObjectConstruct((CDataObject*) Module.@new(20u));
+		}
+
+		/// <summary>
+		/// Frees the native IDataObject and every medium it holds.
+		/// </summary>
+		unsafe ~DataObjectEx()
+		{
+			if (_pDataObject != null)
+			{
+				Module.DataObjectDestroy(_pDataObject);
+				Module.delete(_pDataObject);
+				_pDataObject = null;
+			}
+		}
+
+		/// <summary>
+		/// Copies the data that the base class now holds for the format into an HGLOBAL (a string as
+		/// zero-terminated UTF-16, a stream as its bytes) and stores it on the native IDataObject.
+		/// Data of other kinds stays in the managed DataObject only.
+		/// </summary>
+		/// <param name="format">Clipboard format name</param>
+		private unsafe void CacheData(string format)
+		{
+			object data = GetData(format, false);
+			IntPtr global;
+			if (data is string)
+			{
+				global = Marshal.StringToHGlobalUni((string) data);
+			}
+			else if (data is Stream)
+			{
+				Stream stream = (Stream) data;
+				byte[] bytes = new byte[stream.Length];
+				stream.Position = 0;
+				stream.Read(bytes, 0, bytes.Length);
+				global = Marshal.AllocHGlobal(bytes.Length);
+				Marshal.Copy(bytes, 0, global, bytes.Length);
+			}
+			else
+			{
+				return;
+			}
+
+			tagFORMATETC formatEtc;
+			byte* field = (byte*) &formatEtc;
+			fixed (char* name = format)
+			{
+				*(ushort*) field = (ushort) Module.RegisterClipboardFormatW((ushort*) name);
+			}
+			*(int*) (field + 4) = 0;
+			*(uint*) (field + 8) = Module.DVASPECT_CONTENT;
+			*(int*) (field + 12) = -1;
+			*(uint*) (field + 16) = Module.TYMED_HGLOBAL;
+			tagSTGMEDIUM medium = new tagSTGMEDIUM();
+			medium.tymed = Module.TYMED_HGLOBAL;
+			medium.hGlobal = (void*) global;
+			Module.DataObjectSetData(_pDataObject, &formatEtc, &medium, 1);
+			if (GlobalDataSet != null)
+			{
+				GlobalDataSet(this, new GlobalDataEventArgs(format, global));
+			}
+		}
 
 		/// <summary>
 		///	<see cref="IDataObject.SetData"/>
