@@ -48,10 +48,10 @@ internal unsafe partial class Module
         int first = *(int*)((nint)self + 12);
         // Each FORMATETC takes 20 bytes, so a 60-byte span holds 3 formats.
         int size = (first != 0 ? (*(int*)((nint)self + 16) - first) / 20 : 0);
-        // The cursor is at offset 24. With 3 formats, cursor 1 and count 2, the result is 3, which
-        // is not less than 3, so S_FALSE is returned and the cursor stays where it was.
+        // The cursor is at offset 24. With 3 formats, cursor 1 and count 2, the result is 3, the
+        // end, so the cursor moves there; past the end, S_FALSE is returned and it stays where it was.
         uint position = count + *(uint*)((nint)self + 24);
-        if (position >= (uint)size)
+        if (position > (uint)size)
         {
             return S_FALSE;
         }

@@ -115,11 +115,12 @@ public unsafe class DataObjectExTests
         uint fetched;
 
         Assert.Equal(0, ((delegate* unmanaged[Stdcall]<void*, uint, byte*, uint*, int>)Slot(formats, 3))(formats, 1, format, &fetched));
-        Assert.Equal(1, skip(formats, 2));
+        Assert.Equal(1, skip(formats, 3));
         Assert.Equal(0, skip(formats, 1));
         void* clone;
         Assert.Equal(0, ((delegate* unmanaged[Stdcall]<void*, void**, int>)Slot(formats, 6))(formats, &clone));
         Assert.Equal(new[] { Id("C") }, ReadAll(native, clone).ConvertAll(entry => entry.format));
+        Assert.Equal(0, skip(formats, 1));
 
         Assert.Equal(0, ((delegate* unmanaged[Stdcall]<void*, int>)Slot(formats, 5))(formats));
         Assert.Equal(1, ((delegate* unmanaged[Stdcall]<void*, uint, byte*, uint*, int>)Slot(formats, 3))(formats, 5, format, &fetched));
