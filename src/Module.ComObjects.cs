@@ -101,7 +101,7 @@ internal unsafe partial class Module
     public static ShellUtils.CDataObject* DataObjectConstruct(ShellUtils.CDataObject* self)
     {
         *(int*)self = (int)DataObjectTable;
-        ConstructStorageVector((std.d*)((nint)self + 4));
+        ConstructStorageVector((std.storage_vector*)((nint)self + 4));
         return self;
     }
 
@@ -110,9 +110,9 @@ internal unsafe partial class Module
     /// </summary>
     public static void DataObjectDestroy(ShellUtils.CDataObject* self)
     {
-        std.d* storages = (std.d*)((nint)self + 4);
-        std.d.const_iterator position;
-        std.d.const_iterator end;
+        std.storage_vector* storages = (std.storage_vector*)((nint)self + 4);
+        std.storage_vector.const_iterator position;
+        std.storage_vector.const_iterator end;
         StorageBegin(storages, &position);
         StorageEnd(storages, &end);
         for (; StorageNotEqual(&position, &end); IncrementStorageConstIterator(&position))
@@ -143,9 +143,9 @@ internal unsafe partial class Module
     /// </summary>
     private static DataStorage* DataObjectFind(ShellUtils.CDataObject* self, tagFORMATETC* format)
     {
-        std.d* storages = (std.d*)((nint)self + 4);
-        std.d.const_iterator position;
-        std.d.const_iterator end;
+        std.storage_vector* storages = (std.storage_vector*)((nint)self + 4);
+        std.storage_vector.const_iterator position;
+        std.storage_vector.const_iterator end;
         StorageBegin(storages, &position);
         StorageEnd(storages, &end);
         for (; StorageNotEqual(&position, &end); IncrementStorageConstIterator(&position))
@@ -199,7 +199,7 @@ internal unsafe partial class Module
             DataStorage element;
             *(int*)&element = (int)copy;
             *(int*)((nint)(&element) + 4) = (int)stored;
-            StoragePushBack((std.d*)((nint)self + 4), &element);
+            StoragePushBack((std.storage_vector*)((nint)self + 4), &element);
         }
 
         if (release != 0)
@@ -228,7 +228,7 @@ internal unsafe partial class Module
     /// </summary>
     public static int EnumFormatEtcNext(ShellUtils.CEnumFormatEtc* self, uint count, tagFORMATETC* formats, uint* fetched)
     {
-        std.aa* list = (std.aa*)((nint)self + 8);
+        std.format_vector* list = (std.format_vector*)((nint)self + 8);
         uint position = *(uint*)((nint)self + 24);
         uint left = FormatSize(list) - position;
         uint copied = (left < count ? left : count);
@@ -247,7 +247,7 @@ internal unsafe partial class Module
     {
         *(int*)self = (int)DropSourceTable;
         *(int*)((nint)self + 4) = 1;
-        ConstructControlHandle((y*)((nint)self + 8), control);
+        ConstructControlHandle((ControlHandle*)((nint)self + 8), control);
         return self;
     }
 

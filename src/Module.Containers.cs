@@ -4,7 +4,7 @@ internal unsafe partial class Module
     /// Assigns up to _Count characters of _Right from position _Roff; a string assigned from itself
     /// is moved in place by the other cx.
     /// </summary>
-    public static std.b* cx(std.b* self, std.b* _Right, uint _Roff, uint _Count)
+    public static std.basic_string* cx(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
     {
         uint _Num = StringLength(_Right) - _Roff;
         if (_Count > _Num)
@@ -20,12 +20,12 @@ internal unsafe partial class Module
     /// capacity becomes its length. A source inside the current text is moved in place, since
     /// freeing the block would lose it.
     /// </summary>
-    public static std.b* cx(std.b* self, sbyte* _Ptr, uint _Count)
+    public static std.basic_string* cx(std.basic_string* self, sbyte* _Ptr, uint _Count)
     {
         if (!StringInside(self, _Ptr) && *(uint*)((nint)self + 24) < _Count)
         {
             DestroyString(self);
-            *(int*)((nint)self + 4) = (int)AllocateChars(CharAllocator((std.f*)self), _Count + 1);
+            *(int*)((nint)self + 4) = (int)AllocateChars(CharAllocator((std.char_allocator*)self), _Count + 1);
             *(uint*)((nint)self + 24) = _Count;
         }
 
@@ -36,12 +36,12 @@ internal unsafe partial class Module
         return self;
     }
 
-    public static void dx(std.d* self)
+    public static void dx(std.storage_vector* self)
     {
         ThrowTooLong();
     }
 
-    public static void hf(std.aa* self)
+    public static void hf(std.format_vector* self)
     {
         ThrowTooLong();
     }
@@ -53,7 +53,7 @@ internal unsafe partial class Module
     private static void ThrowTooLong()
     {
         std.logic_error error;
-        std.b* message = (std.b*)((nint)(&error) + 12);
+        std.basic_string* message = (std.basic_string*)((nint)(&error) + 12);
         fixed (byte* text = System.Text.Encoding.ASCII.GetBytes("vector<T> too long\0"))
         {
             ConstructString(message, (sbyte*)text);
@@ -64,7 +64,7 @@ internal unsafe partial class Module
         throw new System.Exception(result);
     }
 
-    public static void ew(DataStorage* _First, uint _Count, DataStorage* _Val, std.g* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static void ew(DataStorage* _First, uint _Count, DataStorage* _Val, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (uint index = 0; index < _Count; index++)
         {
@@ -88,12 +88,12 @@ internal unsafe partial class Module
         return ev(_First, _Last, _Dest, category);
     }
 
-    public static DataStorage* fb(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.g* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static DataStorage* fb(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         return ev(_First, _Last, _Dest, category);
     }
 
-    public static void hu(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.ab* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static void hu(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (uint index = 0; index < _Count; index++)
         {
@@ -108,7 +108,7 @@ internal unsafe partial class Module
         return (tagFORMATETC*)((nint)_Dest + _Count);
     }
 
-    public static tagFORMATETC* hz(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.ab* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static tagFORMATETC* hz(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         return hw(_First, _Last, _Dest, category);
     }
@@ -117,7 +117,7 @@ internal unsafe partial class Module
     /// Appends one element; a full block grows by half its capacity, or to the size needed, and
     /// the elements are copied over in order.
     /// </summary>
-    public static void StoragePushBack(std.d* self, DataStorage* _Val)
+    public static void StoragePushBack(std.storage_vector* self, DataStorage* _Val)
     {
         uint size = StorageSize(self);
         DataStorage* last = (DataStorage*)*(int*)((nint)self + 8);
@@ -139,7 +139,7 @@ internal unsafe partial class Module
             capacity = size + 1;
         }
 
-        DataStorage* buffer = AllocateStorage(StorageAllocator((std.g*)self), capacity);
+        DataStorage* buffer = AllocateStorage(StorageAllocator((std.storage_allocator*)self), capacity);
         DataStorage* end = StorageCopyRange(self, (DataStorage*)*(int*)((nint)self + 4), last, buffer);
         end = StorageUninitializedFill(self, end, 1, _Val);
         StorageTidy(self);
@@ -148,7 +148,7 @@ internal unsafe partial class Module
         *(int*)((nint)self + 12) = (int)buffer + (int)(capacity * 8);
     }
 
-    public static void FormatPushBack(std.aa* self, tagFORMATETC* _Val)
+    public static void FormatPushBack(std.format_vector* self, tagFORMATETC* _Val)
     {
         uint size = FormatSize(self);
         tagFORMATETC* last = (tagFORMATETC*)*(int*)((nint)self + 8);
@@ -170,7 +170,7 @@ internal unsafe partial class Module
             capacity = size + 1;
         }
 
-        tagFORMATETC* buffer = AllocateFormats(FormatAllocator((std.ab*)self), capacity);
+        tagFORMATETC* buffer = AllocateFormats(FormatAllocator((std.format_allocator*)self), capacity);
         tagFORMATETC* end = FormatCopyRange(self, (tagFORMATETC*)*(int*)((nint)self + 4), last, buffer);
         end = FormatUninitializedFill(self, end, 1, _Val);
         FormatTidy(self);
@@ -182,13 +182,13 @@ internal unsafe partial class Module
     /// <summary>
     /// A new enumerator over the FORMATETC of each of a data object's storages, its cursor at 0.
     /// </summary>
-    public static ShellUtils.CEnumFormatEtc* fu(ShellUtils.CEnumFormatEtc* self, std.d* storages)
+    public static ShellUtils.CEnumFormatEtc* fu(ShellUtils.CEnumFormatEtc* self, std.storage_vector* storages)
     {
         *(int*)self = (int)EnumFormatEtcTable;
         *(int*)((nint)self + 4) = 1;
-        std.aa* formats = ConstructFormatVector((std.aa*)((nint)self + 8));
-        std.d.const_iterator position;
-        std.d.const_iterator end;
+        std.format_vector* formats = ConstructFormatVector((std.format_vector*)((nint)self + 8));
+        std.storage_vector.const_iterator position;
+        std.storage_vector.const_iterator end;
         StorageBegin(storages, &position);
         StorageEnd(storages, &end);
         for (; StorageNotEqual(&position, &end); IncrementStorageConstIterator(&position))
@@ -203,11 +203,11 @@ internal unsafe partial class Module
     /// <summary>
     /// A new enumerator over a copy of another's formats, its cursor at 0.
     /// </summary>
-    public static ShellUtils.CEnumFormatEtc* fu(ShellUtils.CEnumFormatEtc* self, std.aa* _Right)
+    public static ShellUtils.CEnumFormatEtc* fu(ShellUtils.CEnumFormatEtc* self, std.format_vector* _Right)
     {
         *(int*)self = (int)EnumFormatEtcTable;
         *(int*)((nint)self + 4) = 1;
-        std.aa* formats = (std.aa*)((nint)self + 8);
+        std.format_vector* formats = (std.format_vector*)((nint)self + 8);
         if (FormatBuy(formats, FormatSize(_Right)))
         {
             *(int*)((nint)formats + 8) = (int)FormatCopyRange(formats, (tagFORMATETC*)*(int*)((nint)_Right + 4), (tagFORMATETC*)*(int*)((nint)_Right + 8), (tagFORMATETC*)*(int*)((nint)formats + 4));

@@ -75,7 +75,7 @@ internal unsafe partial class Module
         {
             if (memory != null)
             {
-                result = fu(memory, (std.d*)((nint)self + 4));
+                result = fu(memory, (std.storage_vector*)((nint)self + 4));
             }
             else
             {
@@ -117,7 +117,7 @@ internal unsafe partial class Module
     /// 20, the capacity at 24. Capacity 15 with length 0 is the empty inline state, set before the
     /// copy so cx starts from a valid string.
     /// </summary>
-    public static std.b* ConstructString(std.b* self, std.b* _Right)
+    public static std.basic_string* ConstructString(std.basic_string* self, std.basic_string* _Right)
     {
         *(int*)((nint)self + 24) = 15;
         *(int*)((nint)self + 20) = 0;
@@ -127,7 +127,7 @@ internal unsafe partial class Module
         return self;
     }
 
-    public static void DestroyString(std.b* self)
+    public static void DestroyString(std.basic_string* self)
     {
         // A capacity of 16 or more means the text lives on the heap; at 15 or below it sits inline
         // in the 16 bytes at offset 4 and nothing is freed.
@@ -145,7 +145,7 @@ internal unsafe partial class Module
     /// Vector layout: first element at offset 4, end of used elements at 8, end of the allocated
     /// block at 12. All three zero means empty with no buffer.
     /// </summary>
-    public static std.d* ConstructStorageVector(std.d* self)
+    public static std.storage_vector* ConstructStorageVector(std.storage_vector* self)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
@@ -153,7 +153,7 @@ internal unsafe partial class Module
         return self;
     }
 
-    public static void DestroyStorageVector(std.d* self)
+    public static void DestroyStorageVector(std.storage_vector* self)
     {
         // The destroy hooks do nothing, so elements own no resources and only the block is freed.
         void* buffer = (void*)*(int*)((nint)self + 4);
@@ -167,19 +167,19 @@ internal unsafe partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public static std.d.iterator* StorageBegin(std.d* self, std.d.iterator* _Left)
+    public static std.storage_vector.iterator* StorageBegin(std.storage_vector* self, std.storage_vector.iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.d.iterator*)_Left;
+        return (std.storage_vector.iterator*)_Left;
     }
 
-    public static std.d.iterator* StorageEnd(std.d* self, std.d.iterator* _Right)
+    public static std.storage_vector.iterator* StorageEnd(std.storage_vector* self, std.storage_vector.iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.d.iterator*)_Right;
+        return (std.storage_vector.iterator*)_Right;
     }
 
-    public static DataStorage* StorageIteratorValue(std.d.iterator* self)
+    public static DataStorage* StorageIteratorValue(std.storage_vector.iterator* self)
     {
         return *(DataStorage**)self;
     }
@@ -187,35 +187,35 @@ internal unsafe partial class Module
     /// <summary>
     /// Each element is 8 bytes wide, so the iterator steps by 8.
     /// </summary>
-    public static std.d.iterator* IncrementStorageIterator(std.d.iterator* self)
+    public static std.storage_vector.iterator* IncrementStorageIterator(std.storage_vector.iterator* self)
     {
         *(int*)self = *(int*)self + 8;
-        return (std.d.iterator*)self;
+        return (std.storage_vector.iterator*)self;
     }
 
-    public static bool StorageNotEqual(std.d.const_iterator* self, std.d.const_iterator* _Right)
+    public static bool StorageNotEqual(std.storage_vector.const_iterator* self, std.storage_vector.const_iterator* _Right)
     {
         return *(DataStorage**)self != *(DataStorage**)_Right;
     }
 
-    public static sbyte* StringPointer(std.b* self)
+    public static sbyte* StringPointer(std.basic_string* self)
     {
         // Same inline-or-heap rule as DestroyString: capacity 16 or more reads the pointer stored
         // at offset 4.
         return (16 <= *(uint*)((nint)self + 24) ? (sbyte*)*(int*)((nint)self + 4) : (sbyte*)((nint)self + 4));
     }
 
-    public static std.i* InitStringValue(std.i* self, std.f* _Al)
+    public static std.string_value* InitStringValue(std.string_value* self, std.char_allocator* _Al)
     {
-        return (std.i*)self;
+        return (std.string_value*)self;
     }
 
-    public static std.f* CharAllocator(std.f* self, std.f* other)
+    public static std.char_allocator* CharAllocator(std.char_allocator* self, std.char_allocator* other)
     {
-        return (std.f*)self;
+        return (std.char_allocator*)self;
     }
 
-    public static uint StorageCapacity(std.d* self)
+    public static uint StorageCapacity(std.storage_vector* self)
     {
         int first = *(int*)((nint)self + 4);
         // Byte span divided by 8, e.g. a 40-byte block holds 5 elements; a null buffer counts as 0
@@ -223,7 +223,7 @@ internal unsafe partial class Module
         return (uint)(first != 0 ? *(int*)((nint)self + 12) - first >> 3 : 0);
     }
 
-    public static uint StorageSize(std.d* self)
+    public static uint StorageSize(std.storage_vector* self)
     {
         int first = *(int*)((nint)self + 4);
         return (uint)(first != 0 ? *(int*)((nint)self + 8) - first >> 3 : 0);
@@ -233,7 +233,7 @@ internal unsafe partial class Module
     /// The fields are zeroed first so that a zero request leaves a valid empty vector and returns
     /// false.
     /// </summary>
-    public static bool StorageBuy(std.d* self, uint _Capacity)
+    public static bool StorageBuy(std.storage_vector* self, uint _Capacity)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
@@ -258,11 +258,11 @@ internal unsafe partial class Module
         return true;
     }
 
-    public static void StorageDestroy(std.d* self, DataStorage* _First, DataStorage* _Last)
+    public static void StorageDestroy(std.storage_vector* self, DataStorage* _First, DataStorage* _Last)
     {
     }
 
-    public static void StorageTidy(std.d* self)
+    public static void StorageTidy(std.storage_vector* self)
     {
         void* buffer = (void*)*(int*)((nint)self + 4);
         if (buffer != null)
@@ -275,10 +275,10 @@ internal unsafe partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public static DataStorage* StorageUninitializedFill(std.d* self, DataStorage* _Ptr, uint _Count, DataStorage* _Val)
+    public static DataStorage* StorageUninitializedFill(std.storage_vector* self, DataStorage* _Ptr, uint _Count, DataStorage* _Val)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        ew(_Ptr, _Count, _Val, (std.g*)self, category);
+        ew(_Ptr, _Count, _Val, (std.storage_allocator*)self, category);
         // Returns the address just past the filled run, e.g. 3 elements from address 1000 end at
         // 1024.
         return (DataStorage*)((byte*)_Ptr + _Count * 8u);

@@ -22,17 +22,17 @@ internal unsafe partial class Module
         return category;
     }
 
-    public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.g* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
     }
 
-    public static DataStorage* UninitializedCopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.g* _Al)
+    public static DataStorage* UninitializedCopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.storage_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
         return fb(_First, _Last, _Dest, _Al, category);
     }
 
-    public static void DestroyStorageElement(std.g* self, DataStorage* _Ptr)
+    public static void DestroyStorageElement(std.storage_allocator* self, DataStorage* _Ptr)
     {
     }
 
@@ -110,7 +110,7 @@ internal unsafe partial class Module
         *(int*)slot = 0;
     }
 
-    public static y* ConstructControlHandle(y* self, System.Windows.Forms.Control control)
+    public static ControlHandle* ConstructControlHandle(ControlHandle* self, System.Windows.Forms.Control control)
     {
         System.Runtime.InteropServices.GCHandle handle;
         // A normal handle keeps the control reachable from native memory until FreeControlHandle
@@ -120,14 +120,14 @@ internal unsafe partial class Module
         handle = allocated;
         System.IntPtr pointer = (System.IntPtr)handle;
         *(int*)self = pointer.ToInt32();
-        return (y*)self;
+        return (ControlHandle*)self;
     }
 
     /// <summary>
     /// Must be called exactly once for each ConstructControlHandle; the slot is zeroed once the
     /// handle is freed.
     /// </summary>
-    public static void FreeControlHandle(y* self)
+    public static void FreeControlHandle(ControlHandle* self)
     {
         System.Runtime.InteropServices.GCHandle handle;
         System.IntPtr pointer;
@@ -143,7 +143,7 @@ internal unsafe partial class Module
     /// Converting a freed or zeroed handle back into a GCHandle throws, so this is valid only
     /// between construction and FreeControlHandle.
     /// </summary>
-    public static System.Windows.Forms.Control GetControl(y* self)
+    public static System.Windows.Forms.Control GetControl(ControlHandle* self)
     {
         System.IntPtr pointer;
         pointer = default(System.IntPtr);
@@ -152,7 +152,7 @@ internal unsafe partial class Module
         return (System.Windows.Forms.Control)handle.Target;
     }
 
-    public static System.Windows.Forms.Control ControlTarget(y* self)
+    public static System.Windows.Forms.Control ControlTarget(ControlHandle* self)
     {
         System.Runtime.InteropServices.GCHandle handle;
         System.IntPtr pointer;

@@ -31,7 +31,7 @@ internal unsafe partial class Module
     {
         // The format vector is embedded at offset 8, with its first, last and end fields at
         // offsets 12, 16 and 20 of the enumerator.
-        std.aa* formats = (std.aa*)((nint)self + 8);
+        std.format_vector* formats = (std.format_vector*)((nint)self + 8);
         void* buffer = (void*)*(int*)((nint)formats + 4);
         if (buffer != null)
         {
@@ -86,7 +86,7 @@ internal unsafe partial class Module
         {
             if (memory != null)
             {
-                result = fu(memory, (std.aa*)((nint)self + 8));
+                result = fu(memory, (std.format_vector*)((nint)self + 8));
             }
             else
             {
@@ -110,15 +110,15 @@ internal unsafe partial class Module
         return S_OK;
     }
 
-    public static std.aa* ConstructFormatVector(std.aa* self)
+    public static std.format_vector* ConstructFormatVector(std.format_vector* self)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
         *(int*)((nint)self + 12) = 0;
-        return (std.aa*)self;
+        return (std.format_vector*)self;
     }
 
-    public static void DestroyFormatVector(std.aa* self)
+    public static void DestroyFormatVector(std.format_vector* self)
     {
         void* buffer = (void*)*(int*)((nint)self + 4);
         if (buffer != null)
@@ -131,83 +131,83 @@ internal unsafe partial class Module
         *(int*)((nint)self + 12) = 0;
     }
 
-    public static std.aa.const_iterator* FormatBegin(std.aa* self, std.aa.const_iterator* _Left)
+    public static std.format_vector.const_iterator* FormatBegin(std.format_vector* self, std.format_vector.const_iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.aa.const_iterator*)_Left;
+        return (std.format_vector.const_iterator*)_Left;
     }
 
-    public static std.aa.const_iterator* FormatEnd(std.aa* self, std.aa.const_iterator* _Right)
+    public static std.format_vector.const_iterator* FormatEnd(std.format_vector* self, std.format_vector.const_iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.aa.const_iterator*)_Right;
+        return (std.format_vector.const_iterator*)_Right;
     }
 
-    public static uint FormatSize(std.aa* self)
+    public static uint FormatSize(std.format_vector* self)
     {
         int first = *(int*)((nint)self + 4);
         // The byte span divided by 20, the size of one FORMATETC.
         return (uint)(first != 0 ? (*(int*)((nint)self + 8) - first) / 20 : 0);
     }
 
-    public static std.d.const_iterator* StorageBegin(std.d* self, std.d.const_iterator* _Left)
+    public static std.storage_vector.const_iterator* StorageBegin(std.storage_vector* self, std.storage_vector.const_iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.d.const_iterator*)_Left;
+        return (std.storage_vector.const_iterator*)_Left;
     }
 
-    public static std.d.const_iterator* StorageEnd(std.d* self, std.d.const_iterator* _Right)
+    public static std.storage_vector.const_iterator* StorageEnd(std.storage_vector* self, std.storage_vector.const_iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.d.const_iterator*)_Right;
+        return (std.storage_vector.const_iterator*)_Right;
     }
 
-    public static DataStorage* StorageConstIteratorValue(std.d.const_iterator* self)
+    public static DataStorage* StorageConstIteratorValue(std.storage_vector.const_iterator* self)
     {
         return *(DataStorage**)self;
     }
 
-    public static std.d.const_iterator* IncrementStorageConstIterator(std.d.const_iterator* self)
+    public static std.storage_vector.const_iterator* IncrementStorageConstIterator(std.storage_vector.const_iterator* self)
     {
         *(int*)self = *(int*)self + 8;
-        return (std.d.const_iterator*)self;
+        return (std.storage_vector.const_iterator*)self;
     }
 
-    public static tagFORMATETC* FormatConstIteratorValue(std.aa.const_iterator* self)
+    public static tagFORMATETC* FormatConstIteratorValue(std.format_vector.const_iterator* self)
     {
         return *(tagFORMATETC**)self;
     }
 
-    public static std.aa.const_iterator* IncrementFormatConstIterator(std.aa.const_iterator* self)
+    public static std.format_vector.const_iterator* IncrementFormatConstIterator(std.format_vector.const_iterator* self)
     {
         *(int*)self = *(int*)self + 20;
-        return (std.aa.const_iterator*)self;
+        return (std.format_vector.const_iterator*)self;
     }
 
-    public static bool FormatNotEqual(std.aa.const_iterator* self, std.aa.const_iterator* _Right)
+    public static bool FormatNotEqual(std.format_vector.const_iterator* self, std.format_vector.const_iterator* _Right)
     {
         return *(tagFORMATETC**)self != *(tagFORMATETC**)_Right;
     }
 
-    public static uint FormatCapacity(std.aa* self)
+    public static uint FormatCapacity(std.format_vector* self)
     {
         int first = *(int*)((nint)self + 4);
         return (uint)(first != 0 ? (*(int*)((nint)self + 12) - first) / 20 : 0);
     }
 
-    public static std.aa.iterator* FormatBegin(std.aa* self, std.aa.iterator* _Left)
+    public static std.format_vector.iterator* FormatBegin(std.format_vector* self, std.format_vector.iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.aa.iterator*)_Left;
+        return (std.format_vector.iterator*)_Left;
     }
 
-    public static std.aa.iterator* FormatEnd(std.aa* self, std.aa.iterator* _Right)
+    public static std.format_vector.iterator* FormatEnd(std.format_vector* self, std.format_vector.iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.aa.iterator*)_Right;
+        return (std.format_vector.iterator*)_Right;
     }
 
-    public static bool FormatBuy(std.aa* self, uint _Capacity)
+    public static bool FormatBuy(std.format_vector* self, uint _Capacity)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;

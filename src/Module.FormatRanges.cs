@@ -1,12 +1,12 @@
 internal unsafe partial class Module
 {
-    public static int FormatDistance(std.aa.const_iterator* self, std.aa.const_iterator* _Right)
+    public static int FormatDistance(std.format_vector.const_iterator* self, std.format_vector.const_iterator* _Right)
     {
         // Byte difference divided by 20 gives the element count.
         return (*(int*)self - *(int*)_Right) / 20;
     }
 
-    public static void FillFormats(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.ab* _Al)
+    public static void FillFormats(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.format_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
         hu(_First, _Count, _Val, _Al, category);
@@ -15,14 +15,14 @@ internal unsafe partial class Module
     /// <summary>
     /// FORMATETC elements are copied as plain bytes, so destroying a range does nothing.
     /// </summary>
-    public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.ab* _Al)
+    public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.format_allocator* _Al)
     {
     }
 
-    public static tagFORMATETC* FormatCopyRange(std.aa* self, tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Ptr)
+    public static tagFORMATETC* FormatCopyRange(std.format_vector* self, tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return hz(_First, _Last, _Ptr, (std.ab*)self, category);
+        return hz(_First, _Last, _Ptr, (std.format_allocator*)self, category);
     }
 
     public static tagFORMATETC* CopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest)
@@ -42,17 +42,17 @@ internal unsafe partial class Module
         return category;
     }
 
-    public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.ab* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
     }
 
-    public static tagFORMATETC* UninitializedCopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.ab* _Al)
+    public static tagFORMATETC* UninitializedCopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.format_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
         return hz(_First, _Last, _Dest, _Al, category);
     }
 
-    public static void DestroyFormatElement(std.ab* self, tagFORMATETC* _Ptr)
+    public static void DestroyFormatElement(std.format_allocator* self, tagFORMATETC* _Ptr)
     {
     }
 

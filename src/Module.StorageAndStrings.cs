@@ -3,78 +3,78 @@ internal unsafe partial class Module
     /// <summary>
     /// The allocator keeps no state, so these wrappers only return their argument.
     /// </summary>
-    public static std.j* InitStorageValue(std.j* self, std.g* _Al)
+    public static std.storage_value* InitStorageValue(std.storage_value* self, std.storage_allocator* _Al)
     {
         return self;
     }
 
-    public static std.g* StorageAllocator(std.g* self)
+    public static std.storage_allocator* StorageAllocator(std.storage_allocator* self)
     {
         return self;
     }
 
-    public static std.d.iterator* InitStorageIterator(std.d.iterator* self, DataStorage* _Ptr)
+    public static std.storage_vector.iterator* InitStorageIterator(std.storage_vector.iterator* self, DataStorage* _Ptr)
     {
         *(int*)self = (int)_Ptr;
         return self;
     }
 
-    public static DataStorage* StorageIteratorPointer(std.d.iterator* self)
+    public static DataStorage* StorageIteratorPointer(std.storage_vector.iterator* self)
     {
         return *(DataStorage**)self;
     }
 
-    public static bool StorageEqual(std.d.const_iterator* self, std.d.const_iterator* _Right)
+    public static bool StorageEqual(std.storage_vector.const_iterator* self, std.storage_vector.const_iterator* _Right)
     {
         return *(int*)self == *(int*)_Right;
     }
 
-    public static uint StringLength(std.b* self)
+    public static uint StringLength(std.basic_string* self)
     {
         // Length in bytes, excluding the terminator.
         return *(uint*)((nint)self + 20);
     }
 
-    public static sbyte* StringBuffer(std.b* self)
+    public static sbyte* StringBuffer(std.basic_string* self)
     {
         return (16 <= *(uint*)((nint)self + 24) ? (sbyte*)*(int*)((nint)self + 4) : (sbyte*)((nint)self + 4));
     }
 
-    public static void DeallocateChars(std.f* self, sbyte* _Ptr, uint size)
+    public static void DeallocateChars(std.char_allocator* self, sbyte* _Ptr, uint size)
     {
         delete((void*)_Ptr);
     }
 
-    public static uint StorageMaxSize(std.d* self)
+    public static uint StorageMaxSize(std.storage_vector* self)
     {
         // Matches the allocation limit in StorageBuy so that element count times 8 cannot exceed
         // 32 bits.
         return 536870911;
     }
 
-    public static std.g* StorageAllocator(std.g* self, std.g* other)
+    public static std.storage_allocator* StorageAllocator(std.storage_allocator* self, std.storage_allocator* other)
     {
-        return (std.g*)self;
+        return (std.storage_allocator*)self;
     }
 
-    public static void DeallocateStorage(std.g* self, DataStorage* _Ptr, uint size)
+    public static void DeallocateStorage(std.storage_allocator* self, DataStorage* _Ptr, uint size)
     {
         delete((void*)_Ptr);
     }
 
-    public static DataStorage* AllocateStorage(std.g* self, uint _Count)
+    public static DataStorage* AllocateStorage(std.storage_allocator* self, uint _Count)
     {
         // Count is shifted left by 3, i.e. times 8 bytes per element.
         return (DataStorage*)@new(_Count << 3);
     }
 
-    public static std.d.const_iterator* InitStorageConstIterator(std.d.const_iterator* self, DataStorage* _Ptr)
+    public static std.storage_vector.const_iterator* InitStorageConstIterator(std.storage_vector.const_iterator* self, DataStorage* _Ptr)
     {
         *(int*)self = (int)_Ptr;
-        return (std.d.const_iterator*)self;
+        return (std.storage_vector.const_iterator*)self;
     }
 
-    public static DataStorage* StorageConstIteratorPointer(std.d.const_iterator* self)
+    public static DataStorage* StorageConstIteratorPointer(std.storage_vector.const_iterator* self)
     {
         return *(DataStorage**)self;
     }
@@ -83,7 +83,7 @@ internal unsafe partial class Module
     /// Starts from the empty inline state, then copies strlen(_Ptr) bytes; the source must be
     /// zero-terminated and not null.
     /// </summary>
-    public static std.b* ConstructString(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* ConstructString(std.basic_string* self, sbyte* _Ptr)
     {
         *(int*)((nint)self + 24) = 15;
         *(int*)((nint)self + 20) = 0;
@@ -93,47 +93,47 @@ internal unsafe partial class Module
         return self;
     }
 
-    public static uint StringMaxSize(std.b* self)
+    public static uint StringMaxSize(std.basic_string* self)
     {
         // One below uint.MaxValue, leaving room for the terminating zero.
         return 4294967294u;
     }
 
-    public static uint StorageAllocatorMaxSize(std.g* self)
+    public static uint StorageAllocatorMaxSize(std.storage_allocator* self)
     {
         return 536870911;
     }
 
-    public static std.d.iterator* AdvanceStorageIterator(std.d.iterator* self, int _Off)
+    public static std.storage_vector.iterator* AdvanceStorageIterator(std.storage_vector.iterator* self, int _Off)
     {
         *(int*)self = *(int*)self + (_Off << 3);
         return self;
     }
 
-    public static int StorageDistance(std.d.const_iterator* self, std.d.const_iterator* _Right)
+    public static int StorageDistance(std.storage_vector.const_iterator* self, std.storage_vector.const_iterator* _Right)
     {
         // Signed byte difference shifted right by 3 gives elements; a negative result means self
         // is before _Right.
         return *(int*)self - *(int*)_Right >> 3;
     }
 
-    public static std.b* cx(std.b* self, sbyte* _Ptr)
+    public static std.basic_string* cx(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = strlen(_Ptr);
         return cx(self, _Ptr, length);
     }
 
-    public static std.f* CharAllocator(std.f* self)
+    public static std.char_allocator* CharAllocator(std.char_allocator* self)
     {
         return self;
     }
 
-    public static sbyte* AllocateChars(std.f* self, uint _Count)
+    public static sbyte* AllocateChars(std.char_allocator* self, uint _Count)
     {
         return (sbyte*)@new(_Count);
     }
 
-    public static uint CharAllocatorMaxSize(std.f* self)
+    public static uint CharAllocatorMaxSize(std.char_allocator* self)
     {
         return uint.MaxValue;
     }
@@ -142,7 +142,7 @@ internal unsafe partial class Module
     /// Tells whether _Ptr lies within the current text, i.e. begin &lt;= _Ptr &lt; begin + length,
     /// so a string assigned from its own characters can be handled; the end is exclusive.
     /// </summary>
-    public static bool StringInside(std.b* self, sbyte* _Ptr)
+    public static bool StringInside(std.basic_string* self, sbyte* _Ptr)
     {
         sbyte* buffer;
         int begin;
@@ -186,19 +186,19 @@ internal unsafe partial class Module
         return ev(_First, _Last, _Dest, category);
     }
 
-    public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.g* _Al)
+    public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.storage_allocator* _Al)
     {
     }
 
-    public static void FillStorage(DataStorage* _First, uint _Count, DataStorage* _Val, std.g* _Al)
+    public static void FillStorage(DataStorage* _First, uint _Count, DataStorage* _Val, std.storage_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
         ew(_First, _Count, _Val, _Al, category);
     }
 
-    public static DataStorage* StorageCopyRange(std.d* self, DataStorage* _First, DataStorage* _Last, DataStorage* _Ptr)
+    public static DataStorage* StorageCopyRange(std.storage_vector* self, DataStorage* _First, DataStorage* _Last, DataStorage* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return fb(_First, _Last, _Ptr, (std.g*)self, category);
+        return fb(_First, _Last, _Ptr, (std.storage_allocator*)self, category);
     }
 }

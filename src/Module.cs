@@ -214,9 +214,9 @@ internal unsafe partial class Module
     /// <summary>
     /// The allocator keeps no state, so copying it only returns the target.
     /// </summary>
-    public static std.a* CopyAllocator(std.a* self, std.a* other)
+    public static std.allocator* CopyAllocator(std.allocator* self, std.allocator* other)
     {
-        return (std.a*)self;
+        return (std.allocator*)self;
     }
 
     /// <summary>
@@ -225,6 +225,6 @@ internal unsafe partial class Module
     /// </summary>
     public static sbyte* ErrorMessage(std.logic_error* self)
     {
-        return StringPointer((std.b*)((nint)self + 12));
+        return StringPointer((std.basic_string*)((nint)self + 12));
     }
 }

@@ -37,7 +37,7 @@ internal struct exception { }
 /// A GCHandle as a 32-bit value.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct y { }
+internal struct ControlHandle { }
 
 internal struct _s__ThrowInfo { }
 internal struct _OSVERSIONINFOW { }
@@ -52,13 +52,13 @@ internal struct IDropTargetHelper { }
 
 namespace std
 {
-    internal struct a { }
-    internal struct f { }
-    internal struct g { }
-    internal struct i { }
-    internal struct j { }
-    internal struct ab { }
-    internal struct ac { }
+    internal struct allocator { }
+    internal struct char_allocator { }
+    internal struct storage_allocator { }
+    internal struct string_value { }
+    internal struct storage_value { }
+    internal struct format_allocator { }
+    internal struct format_value { }
     internal struct _String_base { }
     internal struct _Nonscalar_ptr_iterator_tag { }
 
@@ -66,7 +66,7 @@ namespace std
     /// The text inline, or its heap address, at 4; the length at 20; the capacity at 24.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct b { }
+    internal struct basic_string { }
 
     /// <summary>
     /// The message string at 12.
@@ -79,17 +79,17 @@ namespace std
     /// written as int and read as a pointer, so it holds one pointer whose upper half stays zero.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal struct d
+    internal struct storage_vector
     {
         internal struct iterator { private System.IntPtr pointer; }
         internal struct const_iterator { private System.IntPtr pointer; }
     }
 
     /// <summary>
-    /// The vector of tagFORMATETC, laid out as d.
+    /// The vector of tagFORMATETC, laid out as storage_vector.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    internal struct aa
+    internal struct format_vector
     {
         internal struct iterator { private System.IntPtr pointer; }
         internal struct const_iterator { private System.IntPtr pointer; }

@@ -10,8 +10,8 @@ public unsafe class ContainerTests
     [Fact]
     public void VectorGrowthKeepsTheElementsInOrder()
     {
-        std.d* storages = Module.ConstructStorageVector((std.d*)Module.@new(16));
-        std.aa* formats = Module.ConstructFormatVector((std.aa*)Module.@new(16));
+        std.storage_vector* storages = Module.ConstructStorageVector((std.storage_vector*)Module.@new(16));
+        std.format_vector* formats = Module.ConstructFormatVector((std.format_vector*)Module.@new(16));
         int* value = stackalloc int[5];
         for (int index = 0; index < 40; index++)
         {
@@ -35,8 +35,8 @@ public unsafe class ContainerTests
     [Fact]
     public void RequestPastTheMaximumSizeThrowsTooLongBeforeAllocating()
     {
-        std.d* storages = (std.d*)Module.@new(16);
-        std.aa* formats = (std.aa*)Module.@new(16);
+        std.storage_vector* storages = (std.storage_vector*)Module.@new(16);
+        std.format_vector* formats = (std.format_vector*)Module.@new(16);
         Assert.Equal("vector<T> too long", Assert.Throws<Exception>(() => Module.StorageBuy(storages, Module.StorageMaxSize(storages) + 1)).Message);
         Assert.Equal("vector<T> too long", Assert.Throws<Exception>(() => Module.FormatBuy(formats, Module.FormatMaxSize(formats) + 1)).Message);
         Assert.Equal(new[] { 0, 0, 0, 0, 0, 0 }, new[] { ((int*)storages)[1], ((int*)storages)[2], ((int*)storages)[3], ((int*)formats)[1], ((int*)formats)[2], ((int*)formats)[3] });
@@ -45,8 +45,8 @@ public unsafe class ContainerTests
     [Fact]
     public void StringsStayInlineUpTo15CharactersAndGoToTheHeapPastThat()
     {
-        std.b* text = stackalloc std.b[1];
-        std.b* copy = stackalloc std.b[1];
+        std.basic_string* text = stackalloc std.basic_string[1];
+        std.basic_string* copy = stackalloc std.basic_string[1];
         foreach (string value in new[] { "fifteen chars!!", "sixteen chars!!!" })
         {
             fixed (byte* chars = Encoding.ASCII.GetBytes(value + "\0"))
