@@ -2,9 +2,9 @@ internal unsafe partial class Module
 {
     /// <summary>
     /// Assigns up to _Count characters of _Right from position _Roff; a string assigned from itself
-    /// is moved in place by the other cx.
+    /// is moved in place by the other AssignString.
     /// </summary>
-    public static std.basic_string* cx(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
+    public static std.basic_string* AssignString(std.basic_string* self, std.basic_string* _Right, uint _Roff, uint _Count)
     {
         uint _Num = StringLength(_Right) - _Roff;
         if (_Count > _Num)
@@ -12,7 +12,7 @@ internal unsafe partial class Module
             _Count = _Num;
         }
 
-        return cx(self, StringPointer(_Right) + _Roff, _Count);
+        return AssignString(self, StringPointer(_Right) + _Roff, _Count);
     }
 
     /// <summary>
@@ -20,7 +20,7 @@ internal unsafe partial class Module
     /// capacity becomes its length. A source inside the current text is moved in place, since
     /// freeing the block would lose it.
     /// </summary>
-    public static std.basic_string* cx(std.basic_string* self, sbyte* _Ptr, uint _Count)
+    public static std.basic_string* AssignString(std.basic_string* self, sbyte* _Ptr, uint _Count)
     {
         if (!StringInside(self, _Ptr) && *(uint*)((nint)self + 24) < _Count)
         {
@@ -36,12 +36,12 @@ internal unsafe partial class Module
         return self;
     }
 
-    public static void dx(std.storage_vector* self)
+    public static void StorageTooLong(std.storage_vector* self)
     {
         ThrowTooLong();
     }
 
-    public static void hf(std.format_vector* self)
+    public static void FormatTooLong(std.format_vector* self)
     {
         ThrowTooLong();
     }
@@ -64,7 +64,7 @@ internal unsafe partial class Module
         throw new System.Exception(result);
     }
 
-    public static void ew(DataStorage* _First, uint _Count, DataStorage* _Val, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static void FillStorageItems(DataStorage* _First, uint _Count, DataStorage* _Val, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (uint index = 0; index < _Count; index++)
         {
@@ -76,24 +76,24 @@ internal unsafe partial class Module
     /// Copies [_First, _Last) to _Dest and returns the end of the copy; memmove keeps an
     /// overlapping range intact.
     /// </summary>
-    public static DataStorage* ev(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std._Nonscalar_ptr_iterator_tag category)
+    public static DataStorage* CopyStorageItems(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std._Nonscalar_ptr_iterator_tag category)
     {
         uint _Count = (uint)((nint)_Last - (nint)_First);
         memmove((void*)_Dest, (void*)_First, _Count);
         return (DataStorage*)((nint)_Dest + _Count);
     }
 
-    public static DataStorage* ey(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std._Nonscalar_ptr_iterator_tag category)
+    public static DataStorage* MoveStorageItems(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std._Nonscalar_ptr_iterator_tag category)
     {
-        return ev(_First, _Last, _Dest, category);
+        return CopyStorageItems(_First, _Last, _Dest, category);
     }
 
-    public static DataStorage* fb(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static DataStorage* UninitializedCopyStorageItems(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
-        return ev(_First, _Last, _Dest, category);
+        return CopyStorageItems(_First, _Last, _Dest, category);
     }
 
-    public static void hu(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static void FillFormatItems(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
         for (uint index = 0; index < _Count; index++)
         {
@@ -101,16 +101,16 @@ internal unsafe partial class Module
         }
     }
 
-    public static tagFORMATETC* hw(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std._Nonscalar_ptr_iterator_tag category)
+    public static tagFORMATETC* CopyFormatItems(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std._Nonscalar_ptr_iterator_tag category)
     {
         uint _Count = (uint)((nint)_Last - (nint)_First);
         memmove((void*)_Dest, (void*)_First, _Count);
         return (tagFORMATETC*)((nint)_Dest + _Count);
     }
 
-    public static tagFORMATETC* hz(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
+    public static tagFORMATETC* UninitializedCopyFormatItems(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
     {
-        return hw(_First, _Last, _Dest, category);
+        return CopyFormatItems(_First, _Last, _Dest, category);
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ internal unsafe partial class Module
 
         if (StorageMaxSize(self) - size < 1)
         {
-            dx(self);
+            StorageTooLong(self);
         }
 
         uint capacity = StorageCapacity(self);
@@ -160,7 +160,7 @@ internal unsafe partial class Module
 
         if (FormatMaxSize(self) - size < 1)
         {
-            hf(self);
+            FormatTooLong(self);
         }
 
         uint capacity = FormatCapacity(self);
@@ -182,7 +182,7 @@ internal unsafe partial class Module
     /// <summary>
     /// A new enumerator over the FORMATETC of each of a data object's storages, its cursor at 0.
     /// </summary>
-    public static ShellUtils.CEnumFormatEtc* fu(ShellUtils.CEnumFormatEtc* self, std.storage_vector* storages)
+    public static ShellUtils.CEnumFormatEtc* EnumFormatEtcConstruct(ShellUtils.CEnumFormatEtc* self, std.storage_vector* storages)
     {
         *(int*)self = (int)EnumFormatEtcTable;
         *(int*)((nint)self + 4) = 1;
@@ -203,7 +203,7 @@ internal unsafe partial class Module
     /// <summary>
     /// A new enumerator over a copy of another's formats, its cursor at 0.
     /// </summary>
-    public static ShellUtils.CEnumFormatEtc* fu(ShellUtils.CEnumFormatEtc* self, std.format_vector* _Right)
+    public static ShellUtils.CEnumFormatEtc* EnumFormatEtcConstruct(ShellUtils.CEnumFormatEtc* self, std.format_vector* _Right)
     {
         *(int*)self = (int)EnumFormatEtcTable;
         *(int*)((nint)self + 4) = 1;

@@ -75,7 +75,7 @@ internal unsafe partial class Module
         {
             if (memory != null)
             {
-                result = fu(memory, (std.storage_vector*)((nint)self + 4));
+                result = EnumFormatEtcConstruct(memory, (std.storage_vector*)((nint)self + 4));
             }
             else
             {
@@ -115,7 +115,7 @@ internal unsafe partial class Module
     /// <summary>
     /// Layout used by every string helper: the text or a heap pointer at offset 4, the length at
     /// 20, the capacity at 24. Capacity 15 with length 0 is the empty inline state, set before the
-    /// copy so cx starts from a valid string.
+    /// copy so AssignString starts from a valid string.
     /// </summary>
     public static std.basic_string* ConstructString(std.basic_string* self, std.basic_string* _Right)
     {
@@ -123,7 +123,7 @@ internal unsafe partial class Module
         *(int*)((nint)self + 20) = 0;
         *(sbyte*)((nint)self + 4) = 0;
         // Position 0 and count uint.MaxValue copy the whole source however long it is.
-        cx(self, _Right, 0u, uint.MaxValue);
+        AssignString(self, _Right, 0u, uint.MaxValue);
         return self;
     }
 
@@ -243,11 +243,11 @@ internal unsafe partial class Module
             return false;
         }
 
-        // 536870911 elements times 8 bytes still fits in 32 bits; larger requests go to dx before
+        // 536870911 elements times 8 bytes still fits in 32 bits; larger requests go to StorageTooLong before
         // any allocation.
         if (_Capacity > 536870911)
         {
-            dx(self);
+            StorageTooLong(self);
         }
 
         uint _Count = _Capacity * 8;
@@ -278,7 +278,7 @@ internal unsafe partial class Module
     public static DataStorage* StorageUninitializedFill(std.storage_vector* self, DataStorage* _Ptr, uint _Count, DataStorage* _Val)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        ew(_Ptr, _Count, _Val, (std.storage_allocator*)self, category);
+        FillStorageItems(_Ptr, _Count, _Val, (std.storage_allocator*)self, category);
         // Returns the address just past the filled run, e.g. 3 elements from address 1000 end at
         // 1024.
         return (DataStorage*)((byte*)_Ptr + _Count * 8u);

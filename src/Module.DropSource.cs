@@ -3,7 +3,7 @@ internal unsafe partial class Module
     public static DataStorage* MoveStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return ey(_First, _Last, _Dest, category);
+        return MoveStorageItems(_First, _Last, _Dest, category);
     }
 
     public static DataStorage* AllocateStorageBlock(uint _Count, DataStorage* hint)
@@ -29,7 +29,7 @@ internal unsafe partial class Module
     public static DataStorage* UninitializedCopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.storage_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return fb(_First, _Last, _Dest, _Al, category);
+        return UninitializedCopyStorageItems(_First, _Last, _Dest, _Al, category);
     }
 
     public static void DestroyStorageElement(std.storage_allocator* self, DataStorage* _Ptr)

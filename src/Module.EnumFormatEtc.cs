@@ -86,7 +86,7 @@ internal unsafe partial class Module
         {
             if (memory != null)
             {
-                result = fu(memory, (std.format_vector*)((nint)self + 8));
+                result = EnumFormatEtcConstruct(memory, (std.format_vector*)((nint)self + 8));
             }
             else
             {
@@ -218,10 +218,10 @@ internal unsafe partial class Module
         }
 
         // 214748364 times 20 still fits in 32 bits, since 4294967295 / 20 is about 214748364.75;
-        // larger requests go to hf before any allocation.
+        // larger requests go to FormatTooLong before any allocation.
         if (_Capacity > 214748364)
         {
-            hf(self);
+            FormatTooLong(self);
         }
 
         // e.g. 3 formats need 60 bytes, so the block end is start + 60.

@@ -9,7 +9,7 @@ internal unsafe partial class Module
     public static void FillFormats(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.format_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        hu(_First, _Count, _Val, _Al, category);
+        FillFormatItems(_First, _Count, _Val, _Al, category);
     }
 
     /// <summary>
@@ -22,13 +22,13 @@ internal unsafe partial class Module
     public static tagFORMATETC* FormatCopyRange(std.format_vector* self, tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return hz(_First, _Last, _Ptr, (std.format_allocator*)self, category);
+        return UninitializedCopyFormatItems(_First, _Last, _Ptr, (std.format_allocator*)self, category);
     }
 
     public static tagFORMATETC* CopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return hw(_First, _Last, _Dest, category);
+        return CopyFormatItems(_First, _Last, _Dest, category);
     }
 
     public static tagFORMATETC* AllocateFormatBlock(uint _Count, tagFORMATETC* hint)
@@ -49,7 +49,7 @@ internal unsafe partial class Module
     public static tagFORMATETC* UninitializedCopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.format_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return hz(_First, _Last, _Dest, _Al, category);
+        return UninitializedCopyFormatItems(_First, _Last, _Dest, _Al, category);
     }
 
     public static void DestroyFormatElement(std.format_allocator* self, tagFORMATETC* _Ptr)

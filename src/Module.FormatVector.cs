@@ -16,7 +16,7 @@ internal unsafe partial class Module
     public static tagFORMATETC* FormatUninitializedFill(std.format_vector* self, tagFORMATETC* _Ptr, uint _Count, tagFORMATETC* _Val)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        hu(_Ptr, _Count, _Val, (std.format_allocator*)self, category);
+        FillFormatItems(_Ptr, _Count, _Val, (std.format_allocator*)self, category);
         // Returns the address just past the filled run: count times 20 bytes.
         return (tagFORMATETC*)((byte*)_Ptr + _Count * 20u);
     }

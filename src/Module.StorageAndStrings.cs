@@ -89,7 +89,7 @@ internal unsafe partial class Module
         *(int*)((nint)self + 20) = 0;
         *(sbyte*)((nint)self + 4) = 0;
         uint _Size = strlen(_Ptr);
-        cx(self, _Ptr, _Size);
+        AssignString(self, _Ptr, _Size);
         return self;
     }
 
@@ -117,10 +117,10 @@ internal unsafe partial class Module
         return *(int*)self - *(int*)_Right >> 3;
     }
 
-    public static std.basic_string* cx(std.basic_string* self, sbyte* _Ptr)
+    public static std.basic_string* AssignString(std.basic_string* self, sbyte* _Ptr)
     {
         uint length = strlen(_Ptr);
-        return cx(self, _Ptr, length);
+        return AssignString(self, _Ptr, length);
     }
 
     public static std.char_allocator* CharAllocator(std.char_allocator* self)
@@ -183,7 +183,7 @@ internal unsafe partial class Module
     public static DataStorage* CopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return ev(_First, _Last, _Dest, category);
+        return CopyStorageItems(_First, _Last, _Dest, category);
     }
 
     public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.storage_allocator* _Al)
@@ -193,12 +193,12 @@ internal unsafe partial class Module
     public static void FillStorage(DataStorage* _First, uint _Count, DataStorage* _Val, std.storage_allocator* _Al)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        ew(_First, _Count, _Val, _Al, category);
+        FillStorageItems(_First, _Count, _Val, _Al, category);
     }
 
     public static DataStorage* StorageCopyRange(std.storage_vector* self, DataStorage* _First, DataStorage* _Last, DataStorage* _Ptr)
     {
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return fb(_First, _Last, _Ptr, (std.storage_allocator*)self, category);
+        return UninitializedCopyStorageItems(_First, _Last, _Ptr, (std.storage_allocator*)self, category);
     }
 }

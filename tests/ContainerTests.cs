@@ -60,7 +60,7 @@ public unsafe class ContainerTests
             Assert.Equal(value, new string(Module.StringPointer(copy)));
             Assert.Equal((uint)value.Length, Module.StringLength(copy));
 
-            Module.cx(text, text, 8, 3);
+            Module.AssignString(text, text, 8, 3);
             Assert.Equal(value.Substring(8, 3), new string(Module.StringPointer(text)));
             Module.DestroyString(text);
             Module.DestroyString(copy);
