@@ -79,7 +79,7 @@ internal unsafe partial class Module
     public static DataStorage* CopyStorageItems(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std._Nonscalar_ptr_iterator_tag category)
     {
         uint _Count = (uint)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, _Count);
+        memmove(_Dest, _First, _Count);
         return (DataStorage*)((nint)_Dest + _Count);
     }
 
@@ -104,7 +104,7 @@ internal unsafe partial class Module
     public static tagFORMATETC* CopyFormatItems(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std._Nonscalar_ptr_iterator_tag category)
     {
         uint _Count = (uint)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, _Count);
+        memmove(_Dest, _First, _Count);
         return (tagFORMATETC*)((nint)_Dest + _Count);
     }
 

@@ -20,12 +20,12 @@ internal unsafe partial class Module
 
     public static IDataObject* AsDataObject(IDataObject* self)
     {
-        return (IDataObject*)self;
+        return self;
     }
 
     public static IUnknown* AsUnknown(IUnknown* self)
     {
-        return (IUnknown*)self;
+        return self;
     }
 
     /// <summary>
@@ -86,7 +86,7 @@ internal unsafe partial class Module
         }
         finally
         {
-            if (!constructed) delete((void*)memory);
+            if (!constructed) delete(memory);
         }
 
         *enumerator = (IEnumFORMATETC*)result;
@@ -170,13 +170,13 @@ internal unsafe partial class Module
     public static std.storage_vector.iterator* StorageBegin(std.storage_vector* self, std.storage_vector.iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.storage_vector.iterator*)_Left;
+        return _Left;
     }
 
     public static std.storage_vector.iterator* StorageEnd(std.storage_vector* self, std.storage_vector.iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.storage_vector.iterator*)_Right;
+        return _Right;
     }
 
     public static DataStorage* StorageIteratorValue(std.storage_vector.iterator* self)
@@ -190,7 +190,7 @@ internal unsafe partial class Module
     public static std.storage_vector.iterator* IncrementStorageIterator(std.storage_vector.iterator* self)
     {
         *(int*)self = *(int*)self + 8;
-        return (std.storage_vector.iterator*)self;
+        return self;
     }
 
     public static bool StorageNotEqual(std.storage_vector.const_iterator* self, std.storage_vector.const_iterator* _Right)
@@ -207,12 +207,12 @@ internal unsafe partial class Module
 
     public static std.string_value* InitStringValue(std.string_value* self, std.char_allocator* _Al)
     {
-        return (std.string_value*)self;
+        return self;
     }
 
     public static std.char_allocator* CharAllocator(std.char_allocator* self, std.char_allocator* other)
     {
-        return (std.char_allocator*)self;
+        return self;
     }
 
     public static uint StorageCapacity(std.storage_vector* self)
@@ -277,8 +277,7 @@ internal unsafe partial class Module
 
     public static DataStorage* StorageUninitializedFill(std.storage_vector* self, DataStorage* _Ptr, uint _Count, DataStorage* _Val)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        FillStorageItems(_Ptr, _Count, _Val, (std.storage_allocator*)self, category);
+        FillStorageItems(_Ptr, _Count, _Val, (std.storage_allocator*)self, default);
         // Returns the address just past the filled run, e.g. 3 elements from address 1000 end at
         // 1024.
         return (DataStorage*)((byte*)_Ptr + _Count * 8u);

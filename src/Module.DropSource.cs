@@ -2,8 +2,7 @@ internal unsafe partial class Module
 {
     public static DataStorage* MoveStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return MoveStorageItems(_First, _Last, _Dest, category);
+        return MoveStorageItems(_First, _Last, _Dest, default);
     }
 
     public static DataStorage* AllocateStorageBlock(uint _Count, DataStorage* hint)
@@ -18,8 +17,7 @@ internal unsafe partial class Module
 
     public static std._Nonscalar_ptr_iterator_tag StorageIteratorCategory(DataStorage** first, DataStorage** second)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return category;
+        return default;
     }
 
     public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.storage_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
@@ -28,8 +26,7 @@ internal unsafe partial class Module
 
     public static DataStorage* UninitializedCopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest, std.storage_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopyStorageItems(_First, _Last, _Dest, _Al, category);
+        return UninitializedCopyStorageItems(_First, _Last, _Dest, _Al, default);
     }
 
     public static void DestroyStorageElement(std.storage_allocator* self, DataStorage* _Ptr)
@@ -58,23 +55,19 @@ internal unsafe partial class Module
     /// </summary>
     public static uint DropSourceAddRef(ShellUtils.DropSource* self)
     {
-        uint* count = (uint*)((nint)self + 4);
-        *(int*)count = *(int*)count + 1;
-        return *(uint*)((nint)self + 4);
+        return ++*(uint*)((nint)self + 4);
     }
 
     public static uint DropSourceRelease(ShellUtils.DropSource* self)
     {
-        uint* count = (uint*)((nint)self + 4);
-        *(int*)count = *(int*)count + -1;
         // The count is read before any delete, because self must not be touched once it has been
         // freed.
-        uint _Result = *(uint*)((nint)self + 4);
+        uint _Result = --*(uint*)((nint)self + 4);
         if (_Result == 0)
         {
             // At zero the GC handle is released before the memory is freed.
             DropSourceDestroy(self);
-            delete((void*)self);
+            delete(self);
         }
 
         return _Result;
@@ -89,38 +82,28 @@ internal unsafe partial class Module
         DropSourceDestroy(self);
         if ((flags & 1) != 0)
         {
-            delete((void*)self);
+            delete(self);
         }
 
-        return (void*)self;
+        return self;
     }
 
     public static void DropSourceDestroy(ShellUtils.DropSource* self)
     {
         // Offset 8 holds a GCHandle stored as a 32-bit value; freeing it lets the garbage
         // collector reclaim the referenced object, and the slot is zeroed afterwards.
-        uint* slot = (uint*)((nint)self + 8);
-        System.Runtime.InteropServices.GCHandle handle;
-        System.IntPtr pointer;
-        pointer = default(System.IntPtr);
-        pointer = new System.IntPtr(*(int*)slot);
-        handle = (System.Runtime.InteropServices.GCHandle)pointer;
-        System.Runtime.InteropServices.GCHandle target = handle;
-        target.Free();
-        *(int*)slot = 0;
+        int* slot = (int*)((nint)self + 8);
+        ((System.Runtime.InteropServices.GCHandle)new System.IntPtr(*slot)).Free();
+        *slot = 0;
     }
 
     public static ControlHandle* ConstructControlHandle(ControlHandle* self, System.Windows.Forms.Control control)
     {
-        System.Runtime.InteropServices.GCHandle handle;
         // A normal handle keeps the control reachable from native memory until FreeControlHandle
         // frees it. The handle is stored as a 32-bit integer, so this layout assumes 32-bit
         // pointers.
-        System.Runtime.InteropServices.GCHandle allocated = System.Runtime.InteropServices.GCHandle.Alloc((object)control);
-        handle = allocated;
-        System.IntPtr pointer = (System.IntPtr)handle;
-        *(int*)self = pointer.ToInt32();
-        return (ControlHandle*)self;
+        *(int*)self = ((System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(control)).ToInt32();
+        return self;
     }
 
     /// <summary>
@@ -129,13 +112,7 @@ internal unsafe partial class Module
     /// </summary>
     public static void FreeControlHandle(ControlHandle* self)
     {
-        System.Runtime.InteropServices.GCHandle handle;
-        System.IntPtr pointer;
-        pointer = default(System.IntPtr);
-        pointer = new System.IntPtr(*(int*)self);
-        handle = (System.Runtime.InteropServices.GCHandle)pointer;
-        System.Runtime.InteropServices.GCHandle target = handle;
-        target.Free();
+        ((System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)self)).Free();
         *(int*)self = 0;
     }
 
@@ -145,21 +122,12 @@ internal unsafe partial class Module
     /// </summary>
     public static System.Windows.Forms.Control GetControl(ControlHandle* self)
     {
-        System.IntPtr pointer;
-        pointer = default(System.IntPtr);
-        pointer = new System.IntPtr(*(int*)self);
-        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)pointer;
-        return (System.Windows.Forms.Control)handle.Target;
+        return (System.Windows.Forms.Control)((System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)self)).Target;
     }
 
     public static System.Windows.Forms.Control ControlTarget(ControlHandle* self)
     {
-        System.Runtime.InteropServices.GCHandle handle;
-        System.IntPtr pointer;
-        pointer = default(System.IntPtr);
-        pointer = new System.IntPtr(*(int*)self);
-        handle = (System.Runtime.InteropServices.GCHandle)pointer;
-        return (System.Windows.Forms.Control)handle.Target;
+        return (System.Windows.Forms.Control)((System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)self)).Target;
     }
 
     public static int GetObject(void* h, int c, void* pv)
@@ -177,8 +145,6 @@ internal unsafe partial class Module
     /// </summary>
     public static uint EnumFormatEtcAddRef(ShellUtils.CEnumFormatEtc* self)
     {
-        uint* count = (uint*)((nint)self + 4);
-        *(int*)count = *(int*)count + 1;
-        return *(uint*)((nint)self + 4);
+        return ++*(uint*)((nint)self + 4);
     }
 }

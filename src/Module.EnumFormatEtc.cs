@@ -2,14 +2,12 @@ internal unsafe partial class Module
 {
     public static uint EnumFormatEtcRelease(ShellUtils.CEnumFormatEtc* self)
     {
-        uint* count = (uint*)((nint)self + 4);
-        *(int*)count = *(int*)count + -1;
         // Read before delete so that freed memory is never accessed.
-        uint _Result = *(uint*)((nint)self + 4);
+        uint _Result = --*(uint*)((nint)self + 4);
         if (_Result == 0)
         {
             EnumFormatEtcDestroy(self);
-            delete((void*)self);
+            delete(self);
         }
 
         return _Result;
@@ -21,10 +19,10 @@ internal unsafe partial class Module
         // Flag bit 1 frees the object itself; otherwise only the format buffer is released.
         if ((flags & 1) != 0)
         {
-            delete((void*)self);
+            delete(self);
         }
 
-        return (void*)self;
+        return self;
     }
 
     public static void EnumFormatEtcDestroy(ShellUtils.CEnumFormatEtc* self)
@@ -97,7 +95,7 @@ internal unsafe partial class Module
         }
         finally
         {
-            if (!constructed) delete((void*)memory);
+            if (!constructed) delete(memory);
         }
 
         if (result == null)
@@ -115,7 +113,7 @@ internal unsafe partial class Module
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 8) = 0;
         *(int*)((nint)self + 12) = 0;
-        return (std.format_vector*)self;
+        return self;
     }
 
     public static void DestroyFormatVector(std.format_vector* self)
@@ -134,13 +132,13 @@ internal unsafe partial class Module
     public static std.format_vector.const_iterator* FormatBegin(std.format_vector* self, std.format_vector.const_iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.format_vector.const_iterator*)_Left;
+        return _Left;
     }
 
     public static std.format_vector.const_iterator* FormatEnd(std.format_vector* self, std.format_vector.const_iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.format_vector.const_iterator*)_Right;
+        return _Right;
     }
 
     public static uint FormatSize(std.format_vector* self)
@@ -153,13 +151,13 @@ internal unsafe partial class Module
     public static std.storage_vector.const_iterator* StorageBegin(std.storage_vector* self, std.storage_vector.const_iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.storage_vector.const_iterator*)_Left;
+        return _Left;
     }
 
     public static std.storage_vector.const_iterator* StorageEnd(std.storage_vector* self, std.storage_vector.const_iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.storage_vector.const_iterator*)_Right;
+        return _Right;
     }
 
     public static DataStorage* StorageConstIteratorValue(std.storage_vector.const_iterator* self)
@@ -170,7 +168,7 @@ internal unsafe partial class Module
     public static std.storage_vector.const_iterator* IncrementStorageConstIterator(std.storage_vector.const_iterator* self)
     {
         *(int*)self = *(int*)self + 8;
-        return (std.storage_vector.const_iterator*)self;
+        return self;
     }
 
     public static tagFORMATETC* FormatConstIteratorValue(std.format_vector.const_iterator* self)
@@ -181,7 +179,7 @@ internal unsafe partial class Module
     public static std.format_vector.const_iterator* IncrementFormatConstIterator(std.format_vector.const_iterator* self)
     {
         *(int*)self = *(int*)self + 20;
-        return (std.format_vector.const_iterator*)self;
+        return self;
     }
 
     public static bool FormatNotEqual(std.format_vector.const_iterator* self, std.format_vector.const_iterator* _Right)
@@ -198,13 +196,13 @@ internal unsafe partial class Module
     public static std.format_vector.iterator* FormatBegin(std.format_vector* self, std.format_vector.iterator* _Left)
     {
         *(int*)_Left = *(int*)((nint)self + 4);
-        return (std.format_vector.iterator*)_Left;
+        return _Left;
     }
 
     public static std.format_vector.iterator* FormatEnd(std.format_vector* self, std.format_vector.iterator* _Right)
     {
         *(int*)_Right = *(int*)((nint)self + 8);
-        return (std.format_vector.iterator*)_Right;
+        return _Right;
     }
 
     public static bool FormatBuy(std.format_vector* self, uint _Capacity)

@@ -8,8 +8,7 @@ internal unsafe partial class Module
 
     public static void FillFormats(tagFORMATETC* _First, uint _Count, tagFORMATETC* _Val, std.format_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        FillFormatItems(_First, _Count, _Val, _Al, category);
+        FillFormatItems(_First, _Count, _Val, _Al, default);
     }
 
     /// <summary>
@@ -21,14 +20,12 @@ internal unsafe partial class Module
 
     public static tagFORMATETC* FormatCopyRange(std.format_vector* self, tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Ptr)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopyFormatItems(_First, _Last, _Ptr, (std.format_allocator*)self, category);
+        return UninitializedCopyFormatItems(_First, _Last, _Ptr, (std.format_allocator*)self, default);
     }
 
     public static tagFORMATETC* CopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return CopyFormatItems(_First, _Last, _Dest, category);
+        return CopyFormatItems(_First, _Last, _Dest, default);
     }
 
     public static tagFORMATETC* AllocateFormatBlock(uint _Count, tagFORMATETC* hint)
@@ -38,8 +35,7 @@ internal unsafe partial class Module
 
     public static std._Nonscalar_ptr_iterator_tag FormatIteratorCategory(tagFORMATETC** first, tagFORMATETC** second)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return category;
+        return default;
     }
 
     public static void DestroyFormatRange(tagFORMATETC* _First, tagFORMATETC* _Last, std.format_allocator* _Al, std._Nonscalar_ptr_iterator_tag category)
@@ -48,8 +44,7 @@ internal unsafe partial class Module
 
     public static tagFORMATETC* UninitializedCopyFormats(tagFORMATETC* _First, tagFORMATETC* _Last, tagFORMATETC* _Dest, std.format_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopyFormatItems(_First, _Last, _Dest, _Al, category);
+        return UninitializedCopyFormatItems(_First, _Last, _Dest, _Al, default);
     }
 
     public static void DestroyFormatElement(std.format_allocator* self, tagFORMATETC* _Ptr)

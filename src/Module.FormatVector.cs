@@ -15,15 +15,14 @@ internal unsafe partial class Module
 
     public static tagFORMATETC* FormatUninitializedFill(std.format_vector* self, tagFORMATETC* _Ptr, uint _Count, tagFORMATETC* _Val)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        FillFormatItems(_Ptr, _Count, _Val, (std.format_allocator*)self, category);
+        FillFormatItems(_Ptr, _Count, _Val, (std.format_allocator*)self, default);
         // Returns the address just past the filled run: count times 20 bytes.
         return (tagFORMATETC*)((byte*)_Ptr + _Count * 20u);
     }
 
     public static std.format_value* InitFormatValue(std.format_value* self, std.format_allocator* _Al)
     {
-        return (std.format_value*)self;
+        return self;
     }
 
     public static std.format_allocator* FormatAllocator(std.format_allocator* self)
@@ -33,13 +32,13 @@ internal unsafe partial class Module
 
     public static std.format_allocator* FormatAllocator(std.format_allocator* self, std.format_allocator* other)
     {
-        return (std.format_allocator*)self;
+        return self;
     }
 
     public static std.format_vector.const_iterator* InitFormatConstIterator(std.format_vector.const_iterator* self, tagFORMATETC* _Ptr)
     {
         *(int*)self = (int)_Ptr;
-        return (std.format_vector.const_iterator*)self;
+        return self;
     }
 
     public static bool FormatEqual(std.format_vector.const_iterator* self, std.format_vector.const_iterator* _Right)
@@ -64,7 +63,7 @@ internal unsafe partial class Module
 
     public static void DeallocateFormats(std.format_allocator* self, tagFORMATETC* _Ptr, uint size)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     public static tagFORMATETC* AllocateFormats(std.format_allocator* self, uint _Count)
@@ -76,13 +75,13 @@ internal unsafe partial class Module
     public static std.format_vector.iterator* InitFormatIterator(std.format_vector.iterator* self, tagFORMATETC* _Ptr)
     {
         *(int*)self = (int)_Ptr;
-        return (std.format_vector.iterator*)self;
+        return self;
     }
 
     public static std.format_vector.iterator* AdvanceFormatIterator(std.format_vector.iterator* self, int _Off)
     {
         *(int*)self = *(int*)self + _Off * 20;
-        return (std.format_vector.iterator*)self;
+        return self;
     }
 
     public static uint FormatAllocatorMaxSize(std.format_allocator* self)

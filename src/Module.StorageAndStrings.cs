@@ -42,7 +42,7 @@ internal unsafe partial class Module
 
     public static void DeallocateChars(std.char_allocator* self, sbyte* _Ptr, uint size)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     public static uint StorageMaxSize(std.storage_vector* self)
@@ -54,12 +54,12 @@ internal unsafe partial class Module
 
     public static std.storage_allocator* StorageAllocator(std.storage_allocator* self, std.storage_allocator* other)
     {
-        return (std.storage_allocator*)self;
+        return self;
     }
 
     public static void DeallocateStorage(std.storage_allocator* self, DataStorage* _Ptr, uint size)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
     public static DataStorage* AllocateStorage(std.storage_allocator* self, uint _Count)
@@ -71,7 +71,7 @@ internal unsafe partial class Module
     public static std.storage_vector.const_iterator* InitStorageConstIterator(std.storage_vector.const_iterator* self, DataStorage* _Ptr)
     {
         *(int*)self = (int)_Ptr;
-        return (std.storage_vector.const_iterator*)self;
+        return self;
     }
 
     public static DataStorage* StorageConstIteratorPointer(std.storage_vector.const_iterator* self)
@@ -88,8 +88,7 @@ internal unsafe partial class Module
         *(int*)((nint)self + 24) = 15;
         *(int*)((nint)self + 20) = 0;
         *(sbyte*)((nint)self + 4) = 0;
-        uint _Size = strlen(_Ptr);
-        AssignString(self, _Ptr, _Size);
+        AssignString(self, _Ptr, strlen(_Ptr));
         return self;
     }
 
@@ -119,8 +118,7 @@ internal unsafe partial class Module
 
     public static std.basic_string* AssignString(std.basic_string* self, sbyte* _Ptr)
     {
-        uint length = strlen(_Ptr);
-        return AssignString(self, _Ptr, length);
+        return AssignString(self, _Ptr, strlen(_Ptr));
     }
 
     public static std.char_allocator* CharAllocator(std.char_allocator* self)
@@ -182,8 +180,7 @@ internal unsafe partial class Module
 
     public static DataStorage* CopyStorage(DataStorage* _First, DataStorage* _Last, DataStorage* _Dest)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return CopyStorageItems(_First, _Last, _Dest, category);
+        return CopyStorageItems(_First, _Last, _Dest, default);
     }
 
     public static void DestroyStorageRange(DataStorage* _First, DataStorage* _Last, std.storage_allocator* _Al)
@@ -192,13 +189,11 @@ internal unsafe partial class Module
 
     public static void FillStorage(DataStorage* _First, uint _Count, DataStorage* _Val, std.storage_allocator* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        FillStorageItems(_First, _Count, _Val, _Al, category);
+        FillStorageItems(_First, _Count, _Val, _Al, default);
     }
 
     public static DataStorage* StorageCopyRange(std.storage_vector* self, DataStorage* _First, DataStorage* _Last, DataStorage* _Ptr)
     {
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopyStorageItems(_First, _Last, _Ptr, (std.storage_allocator*)self, category);
+        return UninitializedCopyStorageItems(_First, _Last, _Ptr, (std.storage_allocator*)self, default);
     }
 }

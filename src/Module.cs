@@ -199,7 +199,7 @@ internal unsafe partial class Module
     /// </summary>
     public static sbyte* MoveChars(sbyte* _First1, sbyte* _First2, uint _Count)
     {
-        return (sbyte*)memmove((void*)_First1, (void*)_First2, _Count);
+        return (sbyte*)memmove(_First1, _First2, _Count);
     }
 
     /// <summary>
@@ -208,7 +208,7 @@ internal unsafe partial class Module
     /// </summary>
     public static void* @new(uint size, void* _Where)
     {
-        return (void*)_Where;
+        return _Where;
     }
 
     /// <summary>
@@ -216,7 +216,7 @@ internal unsafe partial class Module
     /// </summary>
     public static std.allocator* CopyAllocator(std.allocator* self, std.allocator* other)
     {
-        return (std.allocator*)self;
+        return self;
     }
 
     /// <summary>
