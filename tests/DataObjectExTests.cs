@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// A native caller of the data object: it holds GetDataObject() and calls only through the method
-/// tables, as DESIGN.md lays them out.
+/// tables.
 /// </summary>
 public unsafe class DataObjectExTests
 {
